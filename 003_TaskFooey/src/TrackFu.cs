@@ -1,0 +1,9 @@
+namespace TaskFooey
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class TrackFu
+    {
+    }
+}
