@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Common;
-using TimeTracker;
+using TrackFu;
 
 namespace ApplicationBar
 {

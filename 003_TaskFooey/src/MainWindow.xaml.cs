@@ -136,7 +136,7 @@ namespace TaskFooey
         {
             Show();
             WindowState = System.Windows.WindowState.Normal;
-            Tutorial.UpdateTutorial("TaskFu maximized");
+            Common.Tutorial.UpdateTutorial("TaskFu maximized");
         }
         private void notifyIcon1_Click(object sender, System.EventArgs e)
         {
