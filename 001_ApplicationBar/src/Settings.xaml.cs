@@ -60,11 +60,11 @@ namespace ApplicationBar {
 
 		/// <summary>
 		/// configPath is not used: OpenExeConfiguration(None) always opens the running exe's own
-		/// config, and "TaskFuEntities" must exist there or this throws.
+		/// config, and "ScriptFooeyEntities" must exist there or this throws.
 		/// </summary>
 		public SqlConnectionStringBuilder GetConnectionFromConfig( string configPath) {
 			var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-			var connEntity = config.ConnectionStrings.ConnectionStrings["TaskFuEntities"].ConnectionString;
+			var connEntity = config.ConnectionStrings.ConnectionStrings["ScriptFooeyEntities"].ConnectionString;
 			EntityConnectionStringBuilder secureConn = new EntityConnectionStringBuilder(connEntity);
 			SqlConnectionStringBuilder conn = new System.Data.SqlClient.SqlConnectionStringBuilder(secureConn.ProviderConnectionString);
 			

@@ -52,8 +52,7 @@ namespace TaskFooey
             {
                 string connectionString = ConfigurationManager.ConnectionStrings["ScriptFooeyEntities"].ToString();
                 TaskFuEntities task = new TaskFuEntities();
-                EntityConnection ec = (EntityConnection)task.Database.Connection;
-                connectionString = ec.StoreConnection.ConnectionString;
+                connectionString = task.Database.Connection.ConnectionString;
                 SqlConnection conn = new SqlConnection(connectionString);
                 try
                 {
