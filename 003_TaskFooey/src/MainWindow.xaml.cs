@@ -127,7 +127,7 @@ namespace TaskFooey
             No_Really_Close = true;
             notifyIcon1.Visible = false;
             notifyIcon1.Dispose();
-            AppBarWindow.Close();
+            if (AppBarWindow != null) AppBarWindow.Close();
             System.Windows.Application.Current.Shutdown();
             this.Close();
         }
@@ -252,6 +252,7 @@ namespace TaskFooey
 
         private void btnAppList_Click(object sender, RoutedEventArgs e)
         {
+            if (AppBarWindow == null) return;
             AppBarWindow.Show();
             this.Hide();
         }
