@@ -45,7 +45,7 @@ namespace ApplicationBar
 
         public bool ShowBorder
         {
-            get { return brdBorder.IsVisible; }
+            get { return brdBorder.BorderThickness.Left > 0; }
             set
             {
                 if (value)
@@ -62,7 +62,7 @@ namespace ApplicationBar
         public bool ShowButton
         {
             get { return btnButton.IsVisible; }
-            set { btnButton.IsEnabled = value; }
+            set { btnButton.IsEnabled = value; btnButton.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
         }
     }
 }

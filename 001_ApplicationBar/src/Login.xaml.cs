@@ -38,13 +38,14 @@ namespace ApplicationBar
 
             try
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-
-                object result = key.GetValue("SpiraApps");
-                if (result != null)
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                 {
-                    // the auto launch value is already set
-                    this.chkLaunch.IsChecked = true;
+                    object result = key.GetValue("SpiraApps");
+                    if (result != null)
+                    {
+                        // the auto launch value is already set
+                        this.chkLaunch.IsChecked = true;
+                    }
                 }
             }
             catch (Exception ex)
@@ -176,13 +177,16 @@ namespace ApplicationBar
                     string username = (string)parameters.Key;
                     string password = (string)parameters.Value;
 
-                    User u = _context.Users.FirstOrDefault(o => o.UserName == username && o.Password == password);
-                    if (u == null)
+                    User u = _context.Users.FirstOrDefault(o => o.UserName == username);
+                    if (u == null || !u.CheckPassword(password))
                     {
                         e.Result = "Username / Password invalid.";
                         return;
                     }
 
+                    // The app bar signs TaskFooey and TrackFu in with this password, which they hash
+                    // and check again; nothing saves it.
+                    u.Password = password;
                     MainWindow.LoggedInUser = u;
                     e.Result = "success";
                 }
@@ -200,15 +204,17 @@ namespace ApplicationBar
             //Update the registry for auto launch
             try
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                if (this.chkLaunch.IsChecked.Value)
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                 {
-                    string executablePath = System.IO.Path.Combine(System.Environment.CurrentDirectory, "ApplicationBar.exe");
-                    key.SetValue("SpiraApps", executablePath);
-                }
-                else
-                {
-                    key.DeleteValue("SpiraApps", false);
+                    if (this.chkLaunch.IsChecked.Value)
+                    {
+                        string executablePath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "ApplicationBar.exe");
+                        key.SetValue("SpiraApps", executablePath);
+                    }
+                    else
+                    {
+                        key.DeleteValue("SpiraApps", false);
+                    }
                 }
             }
             catch (Exception ex)

@@ -92,7 +92,7 @@ namespace ApplicationBar
                     {
                         DisplayName = userName,
                         UserName = userName,
-                        Password = password,
+                        Password = User.HashPassword(password),
                     };
                     db.Users.Add(_toAdd);
                     db.SaveChanges();
@@ -102,7 +102,7 @@ namespace ApplicationBar
             }
             catch (Exception err)
             {
-                MessageBox.Show("Unknown Error: " + err.InnerException);
+                e.Result = "Unknown Error: " + err.Message;
                 return;
             }
 

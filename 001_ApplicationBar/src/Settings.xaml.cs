@@ -26,11 +26,11 @@ namespace ApplicationBar {
 				InitializeComponent();
 
 				// The path box is still empty straight after InitializeComponent, so the default
-				// config name under the current directory is always used here.
+				// config name in the program's folder is always used here.
 				string configPath = txtConfigPath.Text;
 				if (string.IsNullOrWhiteSpace(configPath)) {
 					configPath = ConfigFilePath;
-					configPath = System.IO.Path.Combine(Environment.CurrentDirectory, configPath);
+					configPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configPath);
 				}
 				UpdatePage(configPath);
 			} catch (Exception e) {
@@ -59,11 +59,10 @@ namespace ApplicationBar {
 		}
 
 		/// <summary>
-		/// configPath is not used: OpenExeConfiguration(None) always opens the running exe's own
-		/// config, and "ScriptFooeyEntities" must exist there or this throws.
+		/// Reads the config file at configPath; "ScriptFooeyEntities" must exist there or this throws.
 		/// </summary>
 		public SqlConnectionStringBuilder GetConnectionFromConfig( string configPath) {
-			var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+			var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
 			var connEntity = config.ConnectionStrings.ConnectionStrings["ScriptFooeyEntities"].ConnectionString;
 			EntityConnectionStringBuilder secureConn = new EntityConnectionStringBuilder(connEntity);
 			SqlConnectionStringBuilder conn = new System.Data.SqlClient.SqlConnectionStringBuilder(secureConn.ProviderConnectionString);
@@ -72,7 +71,7 @@ namespace ApplicationBar {
 		}
 
 		/// <summary>
-		/// Each row joins column 0 and column 1 with no separator between them.
+		/// Each row is the server name, with "\instance" after it for a named instance.
 		/// </summary>
 		private void btnDiscover_Click(object sender, RoutedEventArgs e) {
 			lstServers.Items.Clear();
@@ -80,7 +79,7 @@ namespace ApplicationBar {
 			foreach (DataRow dr in dt.Rows) {
 				string serverName = dr[0].ToString();
 				string instanceName = dr[1].ToString();
-				string newString = serverName + instanceName;
+				string newString = string.IsNullOrEmpty(instanceName) ? serverName : serverName + "\\" + instanceName;
 				lstServers.Items.Add(newString);
 			}
 		}
@@ -116,8 +115,8 @@ namespace ApplicationBar {
 			return connectionString;
 		}
 		/// <summary>
-		/// The open test uses the connection already stored in config, not the text boxes. Both
-		/// entries are written whether or not it opens; SettingsFinished fires only when it opens.
+		/// The open test uses the stored connection with the server and login from the text boxes.
+		/// Both entries are written whether or not it opens; SettingsFinished fires only when it opens.
 		/// </summary>
 		private void btnSave_Click(object sender, RoutedEventArgs e) {
 			try {
@@ -131,12 +130,16 @@ namespace ApplicationBar {
 				user = txtUsername.Text;
 				password = txtPassword.Text;
 				if (!String.IsNullOrWhiteSpace(conn.ConnectionString)) {
-					SqlConnection testConn = new SqlConnection(conn.ConnectionString);
-					try {
-						testConn.Open();
-						isSuccessful = true;
-					} catch {
-						
+					conn.DataSource = serverName;
+					conn.IntegratedSecurity = (bool)rdoWindows.IsChecked;
+					if (!conn.IntegratedSecurity) { conn.UserID = user; conn.Password = password; }
+					using (SqlConnection testConn = new SqlConnection(conn.ConnectionString)) {
+						try {
+							testConn.Open();
+							isSuccessful = true;
+						} catch {
+							MessageBox.Show("Could Not Connect.");
+						}
 					}
 					SaveConfigConnection("ScriptFooeyEntities", serverName, string.Empty, user, password, (bool)rdoWindows.IsChecked);
 					SaveConfigConnection("AppBarDBEntities", serverName, string.Empty, user, password, (bool)rdoWindows.IsChecked);
@@ -161,7 +164,7 @@ namespace ApplicationBar {
 			database = "ScriptFooey";
 
 			try {
-				var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+				var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = txtConfigPath.Text }, ConfigurationUserLevel.None);
 				var connEntity = config.ConnectionStrings.ConnectionStrings[connName].ConnectionString;
 				EntityConnectionStringBuilder secureConn = new EntityConnectionStringBuilder(connEntity);
 				SqlConnectionStringBuilder conn = new System.Data.SqlClient.SqlConnectionStringBuilder(secureConn.ProviderConnectionString);
@@ -238,10 +241,9 @@ namespace ApplicationBar {
 					string createCommand = string.Format( "CREATE database {0}",Constants.DATABASE_NAME);
 					cmd = new SqlCommand(createCommand, testConn);
 					cmd.ExecuteNonQuery();
-					// This path is relative to the working directory; running from elsewhere makes
-					// the file missing, after the database has already been created.
-					System.IO.FileInfo sqlFile = new System.IO.FileInfo(@".\SQL\TaskFu.sql");
-					createCommand = sqlFile.OpenText().ReadToEnd();
+					// The script is read from the program's folder, whatever the working directory.
+					System.IO.FileInfo sqlFile = new System.IO.FileInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SQL\TaskFu.sql"));
+					using (var sqlReader = sqlFile.OpenText()) { createCommand = sqlReader.ReadToEnd(); }
 					cmd = new SqlCommand(createCommand, testConn);
 					cmd.ExecuteNonQuery();
 					// This string is built but never used; the saved config gets its own from
@@ -374,8 +376,7 @@ namespace ApplicationBar {
 		}
 
 		/// <summary>
-		/// The chosen file is shown and passed on, but GetConnectionFromConfig still reads the
-		/// exe's own config.
+		/// The chosen file is shown, read, and written by Save and Create Database.
 		/// </summary>
 		private void btnBrowse_Click(object sender, RoutedEventArgs e) {
 			System.Windows.Forms.OpenFileDialog fd = new System.Windows.Forms.OpenFileDialog();

@@ -223,8 +223,8 @@ namespace TaskFooey
             TaskFuEntities db = new TaskFuEntities();
             try
             {
-                var user = db.Users.FirstOrDefault(o => o.UserName == username && o.Password == password);
-                if (user == null)
+                var user = db.Users.FirstOrDefault(o => o.UserName == username);
+                if (user == null || !user.CheckPassword(password))
                 {
                     string text = "Username or password invalid.";
                     System.Windows.MessageBox.Show(text);

@@ -37,8 +37,8 @@ namespace TrackFu
             InitializeComponent();
             using (var dc = new TaskFuEntities())
             {
-                var User = dc.Users.FirstOrDefault(o => o.UserName == username && o.Password == password);
-                if (User == null)
+                var User = dc.Users.FirstOrDefault(o => o.UserName == username);
+                if (User == null || !User.CheckPassword(password))
                 {
                     MessageBox.Show("Could not find user....");
                     return;

@@ -76,6 +76,18 @@ public class TaskFuEntitiesTests
     }
 
     [Fact]
+    public void PasswordsAreStoredAsSaltedHashesThatFitTheColumnAndMatchOnlyTheirPassword()
+    {
+        var user = new User { Password = User.HashPassword("secret") };
+        Assert.NotEqual("secret", user.Password);
+        Assert.NotEqual(user.Password, User.HashPassword("secret"));
+        int column = int.Parse(Regex.Match(Script, @"\[Password\] NVARCHAR\((\d+)\)").Groups[1].Value);
+        Assert.True(user.Password.Length <= column);
+        Assert.True(user.CheckPassword("secret"));
+        Assert.False(user.CheckPassword("Secret"));
+    }
+
+    [Fact]
     public void ScriptStartsInScriptFooeyAndAddsTheDefaultCategoriesInboxFirst()
     {
         Assert.StartsWith("USE ScriptFooey;", Regex.Replace(Script, @"^(--.*\n)+", ""));

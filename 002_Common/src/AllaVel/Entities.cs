@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 
 namespace AllaVel
 {
@@ -9,6 +10,36 @@ namespace AllaVel
         public string UserName { get; set; }
         public string Password { get; set; }
         public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The form a password is stored in: a random salt and the password's PBKDF2 (SHA-256)
+        /// hash under it, both in base64 and joined by ':'.
+        /// </summary>
+        public static string HashPassword(string password)
+        {
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, 16, 100000, HashAlgorithmName.SHA256))
+            {
+                return Convert.ToBase64String(pbkdf2.Salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+            }
+        }
+
+        /// <summary>
+        /// Whether password hashes, under the stored salt, to the stored hash.
+        /// </summary>
+        public bool CheckPassword(string password)
+        {
+            string[] parts = Password.Split(':');
+            if (parts.Length != 2) return false;
+            byte[] stored = Convert.FromBase64String(parts[1]);
+            byte[] hash;
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, Convert.FromBase64String(parts[0]), 100000, HashAlgorithmName.SHA256))
+            {
+                hash = pbkdf2.GetBytes(32);
+            }
+            int difference = hash.Length ^ stored.Length;
+            for (int i = 0; i < hash.Length && i < stored.Length; i++) difference |= hash[i] ^ stored[i];
+            return difference == 0;
+        }
     }
 
     /// <summary>

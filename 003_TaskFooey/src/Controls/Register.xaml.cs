@@ -40,7 +40,7 @@ namespace TaskFooey.Controls
                     lblMessage.Content = "That username is already taken";
                     return;
                 }
-                db.Users.Add(new User { DisplayName = name, UserName = name, Password = password });
+                db.Users.Add(new User { DisplayName = name, UserName = name, Password = User.HashPassword(password) });
                 db.SaveChanges();
             }
 
