@@ -251,8 +251,8 @@ namespace Common
             {
                 var metaRow = db.Metas.FirstOrDefault(o => o.MetaKey == Constants.TUTORIAL_STATUS);
                 // Lowercased to match Constants.TRUE and FALSE. The value "true" suppresses the
-                // tutorial at the next start.
-                metaRow.MetaVAlue = doShow.ToString().ToLower();
+                // tutorial at the next start, so it is stored when doShow is false.
+                metaRow.MetaVAlue = (!doShow).ToString().ToLower();
                 db.SaveChanges();
             }
         }

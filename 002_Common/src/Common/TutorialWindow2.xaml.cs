@@ -37,11 +37,11 @@ namespace Common
         }
 
         /// <summary>
-        /// Checked fires only when the box becomes checked, so true is always passed.
+        /// Checked fires only when "Do not show again" becomes checked, so false is always passed.
         /// </summary>
         private void chkShowTutorial_Checked(object sender, RoutedEventArgs e)
         {
-            Tutorial.SHowTutorial((bool)chkShowTutorial.IsChecked);
+            Tutorial.SHowTutorial(!(bool)chkShowTutorial.IsChecked);
         }
 
         private bool isEmptyRequirement = false;
