@@ -80,6 +80,7 @@ namespace TrackFu
 
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
             {
+                if (popForm != null && popForm.IsVisible) popForm.Close();
                 popForm = new WhatchaDoinPopup(TimerInterval);
                 popForm.Show();
                 popForm.btnSnooze.Click += btnSnooze_Click;
@@ -93,6 +94,7 @@ namespace TrackFu
             });
 
             AnnoyTmr.Change(-1, -1);
+            if (TmrHidePopup != null) TmrHidePopup.Dispose();
             TmrHidePopup = new Timer(new TimerCallback(TmrHidePopup_Tick), null, hide_interval, hide_interval);
         }
 

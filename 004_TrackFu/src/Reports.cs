@@ -61,16 +61,18 @@ namespace TrackFu
             {
                 // Only entries lying wholly inside the range are kept: a start before the first
                 // day or an end after the last is dropped. The picker dates carry no time of day,
-                // so entries on the end date itself after midnight fall outside the range.
-                var taskTimes = ctx.TaskTimes.Where(o => o.StartTime >= pkStartDate.SelectedDate && o.EndTime <= pkEndDate.SelectedDate).OrderBy(o => o.StartTime).ToList();
+                // so the range ends at the midnight after the end date.
+                DateTime endDay = pkEndDate.SelectedDate.Value.AddDays(1);
+                var taskTimes = ctx.TaskTimes.Where(o => o.StartTime >= pkStartDate.SelectedDate && o.EndTime <= endDay).OrderBy(o => o.StartTime).ToList();
                 // The selected option is matched against the constants by exact, case-sensitive
-                // text. "all" matches no case and leaves the previous report on screen, and TODAY
-                // is not among the listed options.
+                // text. "all" lists every entry as Chronologic does, and TODAY is not among the
+                // listed options.
                 switch (cboGroupBy.SelectedItem.ToString())
                 {
-                    case Chron: DisplayByChron( taskTimes, pkStartDate.SelectedDate.Value, pkEndDate.SelectedDate.Value); break;
-                    case Daily: DIsplayByDay(taskTimes, pkStartDate.SelectedDate.Value, pkEndDate.SelectedDate.Value); break;
-                    case Weekly: DisplayByWeekly(taskTimes, pkStartDate.SelectedDate.Value, pkEndDate.SelectedDate.Value); break;
+                    case All:
+                    case Chron: DisplayByChron( taskTimes, pkStartDate.SelectedDate.Value, endDay); break;
+                    case Daily: DIsplayByDay(taskTimes, pkStartDate.SelectedDate.Value, endDay); break;
+                    case Weekly: DisplayByWeekly(taskTimes, pkStartDate.SelectedDate.Value, endDay); break;
                     case TODAY: DisplayByToday(taskTimes);
                         break;
                 }
@@ -98,7 +100,7 @@ namespace TrackFu
             List<ReportTask> byTask = new List<ReportTask>();
             List<ReportTask> byAverage = new List<ReportTask>();
 
-            int AverageMinutes = 0;
+            double AverageMinutes = 0;
             foreach (var task in targetTasks)
             {
                 var thisTask = new ReportTask()
@@ -129,10 +131,7 @@ namespace TrackFu
                 {
                     averageTask.TotalMinutes += thisTask.TotalMinutes;
                 }
-                // Each entry is truncated to whole minutes before being added, so the label total
-                // can fall short of the sum in the grid; for example 2.9 and 3.9 minutes add up to
-                // 5 here, not 6.8.
-                AverageMinutes += (int)thisTask.TotalMinutes;
+                AverageMinutes += thisTask.TotalMinutes;
             }
 
             chtPie.ItemsSource = byAverage;
@@ -140,8 +139,8 @@ namespace TrackFu
             chtPie.IndependentValuePath = "TaskDescription";
             grdTasks.ItemsSource = byTask;
             // The minute total overflows into days and hours: 1500 minutes shows as 1 day, 1 hour,
-            // 0 minutes. Seconds are always 0, since only whole minutes are passed in.
-            TimeSpan ts = new TimeSpan(0, AverageMinutes, 0);
+            // 0 minutes.
+            TimeSpan ts = TimeSpan.FromMinutes(AverageMinutes);
             string lblContent = "{0} days :  {1} hours :  {2} minutes :  {3} seconds";
             lblContent = string.Format(lblContent, ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
             lblTotalHours.Content = lblContent;
@@ -155,7 +154,7 @@ namespace TrackFu
         {
             var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDAy && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> reportTasks = new List<ReportTask>();
-            int averageMinutes = 0;
+            double averageMinutes = 0;
             foreach (var task in targetTasks)
             {
                 var thisTask = new ReportTask()
@@ -182,27 +181,26 @@ namespace TrackFu
                 }
                 else { existing.TotalMinutes += thisTask.TotalMinutes; }
 
-                averageMinutes += (int)thisTask.TotalMinutes;
+                averageMinutes += thisTask.TotalMinutes;
             }
             chtPie.ItemsSource = reportTasks;
             chtPie.DependentValuePath = "TotalMinutes";
             chtPie.IndependentValuePath = "TaskDescription";
             grdTasks.ItemsSource = reportTasks;
-            TimeSpan ts = new TimeSpan(0, averageMinutes, 0);
+            TimeSpan ts = TimeSpan.FromMinutes(averageMinutes);
             string lblContent = "{0} days :  {1} hours :  {2} minutes :  {3} seconds";
             lblContent = string.Format(lblContent, ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
             lblTotalHours.Content = lblContent;
         }
         /// <summary>
-        /// Sums minutes per project name. TaskDescription is never set on these rows, but the pie
-        /// still labels slices by that property.
+        /// Sums minutes per project name, and the pie labels each slice by its project.
         /// </summary>
         private void DisplayByWeekly(List<TaskTime> taskTimes, DateTime firstDay, DateTime endDAy)
         {
             var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDAy && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> byGroup = new List<ReportTask>();
 
-            int averageMinutes = 0;
+            double averageMinutes = 0;
             foreach (var task in targetTasks)
             {
                 
@@ -229,15 +227,15 @@ namespace TrackFu
                 }
                 else { existing.TotalMinutes += nTask.TotalMinutes; }
 
-                averageMinutes += (int)nTask.TotalMinutes;
+                averageMinutes += nTask.TotalMinutes;
             }
 
             
             chtPie.ItemsSource = byGroup;
             chtPie.DependentValuePath = "TotalMinutes";
-            chtPie.IndependentValuePath = "TaskDescription";
+            chtPie.IndependentValuePath = "ProjectName";
             grdTasks.ItemsSource = byGroup;
-            TimeSpan ts = new TimeSpan(0, averageMinutes, 0);
+            TimeSpan ts = TimeSpan.FromMinutes(averageMinutes);
             string lblContent = "{0} days :  {1} hours :  {2} minutes :  {3} seconds";
             lblContent = string.Format(lblContent, ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
             lblTotalHours.Content = lblContent;
@@ -265,9 +263,8 @@ namespace TrackFu
             ReportTask selTask = (ReportTask)grdTasks.SelectedItem;
             using (var ctx = new TaskFuEntities())
             {
-                // Looks up the task by description only; when several tasks share it, the first
-                // returned supplies the project shown in the editor.
-                var task = ctx.Tasks.FirstOrDefault(o => o.Description == selTask.TaskDescription);
+                // Looks up the row's task by its description within the row's project.
+                var task = ctx.Tasks.FirstOrDefault(o => o.Description == selTask.TaskDescription && o.Project.Name == selTask.ProjectName);
                 if (task == null)
                     return;
                 cboProject.Text = task.Project.Name;
@@ -277,8 +274,8 @@ namespace TrackFu
             }
         }
         /// <summary>
-        /// Checks only that each field is filled in; it does not require the end time to come after
-        /// the start time.
+        /// Checks that each field is filled in and that the end time does not come before the start
+        /// time.
         /// </summary>
         private bool ValidateReportInputs()
         {
@@ -307,19 +304,28 @@ namespace TrackFu
                 MessageBox.Show("Please select a valid end time.");
                 return false;
             }
+            if (dpEnd.Value < dpStart.Value)
+            {
+                MessageBox.Show("The end time must not come before the start time.");
+                return false;
+            }
             return true;
         }
 
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
-            // Read before validation; the filter at line 295 dereferences it, so the Update button
-            // needs a row selected in the grid.
+            // Read before validation; the Update button needs a row selected in the grid.
             ReportTask selectedTask = (ReportTask)grdTasks.SelectedItem;
             using (var ctx = new TaskFuEntities())
             {
 
                 if (!ValidateReportInputs())
                     return;
+                if (selectedTask == null)
+                {
+                    MessageBox.Show("Please select an entry to update.");
+                    return;
+                }
                 string project = cboProject.Text;
                 string task = cboTask.Text;
                 DateTime startTime = dpStart.Value.Value;
@@ -340,16 +346,19 @@ namespace TrackFu
                     return;
 
                 var dbproject = ctx.Projects.FirstOrDefault(o => o.Name == project);  
-                var dbTask = ctx.Tasks.FirstOrDefault(o => o.Description == task);
+                var dbTask = ctx.Tasks.FirstOrDefault(o => o.Description == task && o.Project.Name == project);
+                if (dbTask == null)
+                {
+                    MessageBox.Show("Please enter a task that exists in that project.");
+                    return;
+                }
 
                 var updatedStart = startTime;
                 var updatedEnd = endTIme;
 
                 foreach (var rec in records)
                 {
-                    // The task is found by description alone, and the project looked up just above
-                    // is not applied, so the entry moves to the first task with the typed
-                    // description, whatever the typed project.
+                    // The entry moves to the task with the typed description in the typed project.
                     rec.TaskID = dbTask.Id;
                     // Always true for rows returned by the filter above; both times are replaced.
                     if (rec.StartTime == selectedTask.StartTime)

@@ -40,7 +40,7 @@ namespace TrackFu
                 }
             }
             TimeSpan ts = DateTime.Now.Subtract(StartTaskTime);
-            lblMinutes.Content = ts.TotalMinutes.ToString();
+            lblMinutes.Content = ((int)ts.TotalMinutes).ToString();
             lblMinuteUnits.Content = "minutes";
 
 
