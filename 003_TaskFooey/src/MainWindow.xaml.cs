@@ -63,6 +63,7 @@ namespace TaskFooey
                 finally
                 {
                     task.Dispose();
+                    conn.Dispose();
                 }
             }
             
@@ -299,13 +300,14 @@ namespace TaskFooey
 
         private void btnTasks_Click(object sender, RoutedEventArgs e)
         {
+            if (worker == null) return;
             grdMain.Children.Clear();
             TaskPage tp = new TaskPage();
             
             grdMain.Children.Add(tp);
             CurrentControl = tp;
             worker.WorkerSupportsCancellation = true;
-            worker.RunWorkerAsync();
+            if (!worker.IsBusy) worker.RunWorkerAsync();
 
         }
 

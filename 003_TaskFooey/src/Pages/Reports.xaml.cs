@@ -64,9 +64,10 @@ namespace TaskFooey.Pages
             using (AllaVel.TaskFuEntities _context = new AllaVel.TaskFuEntities())
             {
                 // Keeps only entries that lie wholly inside the range, start on or after the start
-                // date and end on or before the end date. Ordering by start time makes projects
-                // and tasks within a day appear in the order of their first entry.
-                List<AllaVel.TaskTime> taskTimes = _context.TaskTimes.Where(o => o.StartTime >= pkStartDate.SelectedDate && o.EndTime <= pkEndDate.SelectedDate).OrderBy(o => o.StartTime).ToList<AllaVel.TaskTime>();
+                // date and end by the midnight after the end date. Ordering by start time makes
+                // projects and tasks within a day appear in the order of their first entry.
+                DateTime endDay = pkEndDate.SelectedDate.Value.AddDays(1);
+                List<AllaVel.TaskTime> taskTimes = _context.TaskTimes.Where(o => o.StartTime >= pkStartDate.SelectedDate && o.EndTime <= endDay).OrderBy(o => o.StartTime).ToList<AllaVel.TaskTime>();
                 // The selected item is one of the strings added in the constructor, so it matches
                 // these constants exactly.
                 switch (cboGroupBy.SelectedItem.ToString())

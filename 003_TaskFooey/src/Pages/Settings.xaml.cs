@@ -28,9 +28,8 @@ namespace TaskFooey.Pages
             if (string.IsNullOrWhiteSpace(configPath))
             {
                 configPath = ConfigFilePath;
-                // The default file name is resolved against the current directory, which may
-                // differ from the folder the executable is in.
-                configPath = System.IO.Path.Combine(System.Environment.CurrentDirectory, configPath);
+                // The default file name is resolved against the folder the executable is in.
+                configPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configPath);
             }
             UpdatePage(configPath);
         }
@@ -62,10 +61,9 @@ namespace TaskFooey.Pages
         public SqlConnectionStringBuilder GetConnectionFromConfig(string configPath)
         {
             // The following way we do not need to know the database or schema name at design time
-            Configuration cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            // Throws a NullReferenceException if the application's configuration has no connection
-            // string named ScriptFooeyEntities. The executable's own configuration is opened here,
-            // whatever path is passed in.
+            Configuration cfg = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
+            // Throws a NullReferenceException if the configuration at configPath has no connection
+            // string named ScriptFooeyEntities.
             string connectionString = cfg.ConnectionStrings.ConnectionStrings["ScriptFooeyEntities"].ConnectionString;
             EntityConnectionStringBuilder entityBuilder = new EntityConnectionStringBuilder(connectionString);
             // The Entity Framework string wraps the plain SQL Server string, so the server and
@@ -96,7 +94,7 @@ namespace TaskFooey.Pages
             {
                 serverName = dr[0].ToString();
                 instanceName = dr[1].ToString();
-                server = serverName + instanceName;
+                server = string.IsNullOrEmpty(instanceName) ? serverName : serverName + "\\" + instanceName;
                 lstServers.Items.Add(server);
             }
         }
@@ -163,23 +161,29 @@ namespace TaskFooey.Pages
                 if (!string.IsNullOrWhiteSpace(sqlConfigConnection.ConnectionString))
                 {
                     
-                    // This test uses the connection already stored in the configuration, not the
-                    // values typed on the page.
-                    SqlConnection testcon = new SqlConnection(sqlConfigConnection.ConnectionString);
-                    try
+                    // This test uses the stored connection with the server and login typed on the
+                    // page.
+                    sqlConfigConnection.DataSource = server;
+                    sqlConfigConnection.IntegratedSecurity = rdoWindows.IsChecked.Value;
+                    if (!sqlConfigConnection.IntegratedSecurity) { sqlConfigConnection.UserID = username; sqlConfigConnection.Password = password; }
+                    using (SqlConnection testcon = new SqlConnection(sqlConfigConnection.ConnectionString))
                     {
-                        testcon.Open();
-                        connected = true;
-                    }
-                    catch
-                    {
+                        try
+                        {
+                            testcon.Open();
+                            connected = true;
+                        }
+                        catch
+                        {
+                            MessageBox.Show("Could Not Connect.");
+                        }
                     }
                     // The new values are saved whether or not the test succeeded. The page only
-                    // closes when the stored connection opened.
+                    // closes when the connection opened.
                     SaveConfigConnection(server, string.Empty, username, password, rdoWindows.IsChecked.Value);
                 }
 
-                // Returning here leaves the page open with no message.
+                // Returning here leaves the page open.
                 if (!connected)
                 {
                     return;
@@ -204,7 +208,7 @@ namespace TaskFooey.Pages
             try
             {
                 // The following way we do not need to know the database or schema name at design time
-                Configuration cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                Configuration cfg = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = txtConfigPath.Text }, ConfigurationUserLevel.None);
                 string connectionString = cfg.ConnectionStrings.ConnectionStrings["ScriptFooeyEntities"].ConnectionString;
                 EntityConnectionStringBuilder entityBuilder = new EntityConnectionStringBuilder(connectionString);
                 SqlConnectionStringBuilder sqlConnection = new SqlConnectionStringBuilder(entityBuilder.ProviderConnectionString);
@@ -299,10 +303,10 @@ namespace TaskFooey.Pages
                     myCommand.ExecuteNonQuery();
 
                     //CREATE ALL THE TABLES NOW
-                    FileInfo dbcreation = new FileInfo(@".\SQL\TaskFu.sql");
-                    // The script path is relative to the current directory. The whole file is sent
-                    // as one command on the connection to master.
-                    cmdText = dbcreation.OpenText().ReadToEnd();
+                    FileInfo dbcreation = new FileInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"SQL\TaskFu.sql"));
+                    // The script is read from the executable's folder. The whole file is sent as
+                    // one command on the connection to master.
+                    using (StreamReader scriptReader = dbcreation.OpenText()) { cmdText = scriptReader.ReadToEnd(); }
                     myCommand = new SqlCommand(cmdText, myConnection);
                     myCommand.ExecuteNonQuery();
 

@@ -171,8 +171,8 @@ namespace TaskFooey.Pages
                                                                           o.userID == userID && 
                                                                           o.WaitingOnTask != null &&
                                                                           o.Category.Name == SelectedCategory);
-            // The heading is added only when something is waiting in the selected category, but
-            // the loop below lists waiting tasks from every category.
+            // The heading is added only when something is waiting in the selected category, and
+            // the loop below lists the waiting tasks of that category.
             if (tasksWaitingOnSomeoneElse.Count() > 0)
             {
                 Controls.ProjectSection projectSection = new Controls.ProjectSection("Waiting on someone else");
@@ -180,7 +180,8 @@ namespace TaskFooey.Pages
 
                 foreach (Task task in db.Tasks.Where(o => o.IsComplete == false && 
                                                           o.userID == userID && 
-                                                          o.WaitingOnTask != null)
+                                                          o.WaitingOnTask != null &&
+                                                          o.Category.Name == SelectedCategory)
                                               .ToList())
                 {
                     Task waitTaskItem = db.Tasks.FirstOrDefault(o => o.Id == task.WaitingOnTask);
@@ -201,13 +202,13 @@ namespace TaskFooey.Pages
         private void PopulateProjects(int userID, TaskFuEntities db)
         {
             stkButtons.Children.Clear();
-            // Lists projects with at least one open task of this user, but the count on each
-            // button includes every task of the project, complete or not and from any user.
+            // Lists projects with at least one open task of this user, and the count on each
+            // button is of those open tasks.
             IQueryable<Project> projects = db.Projects.Where(o => o.Tasks.FirstOrDefault(u => u.userID == userID && u.IsComplete == false) != null);
 
             foreach (Project project in projects.ToList())
             {
-                int totalCount = db.Tasks.Where(o => o.Project.Name == project.Name).Count();
+                int totalCount = db.Tasks.Where(o => o.Project.Name == project.Name && o.userID == userID && o.IsComplete == false).Count();
                 string buttonText = string.Format("{0} ({1})", project.Name, totalCount);
                 Button btn = new Button() { Content = buttonText };
                 btn.Click += projButton_Click;
@@ -243,7 +244,8 @@ namespace TaskFooey.Pages
                 CurrentSelectedProject = projectName;
                 // Sorted by category so that consecutive tasks share a section; a new section
                 // starts whenever the name changes.
-                List<Task> tasks = db.Tasks.Where(o => o.ProjectID == proj.Id && o.IsComplete == false).OrderBy(u => u.Category.Name).ToList();
+                int userID = MainWindow.LoggedInUser.Id;
+                List<Task> tasks = db.Tasks.Where(o => o.ProjectID == proj.Id && o.userID == userID && o.IsComplete == false).OrderBy(u => u.Category.Name).ToList();
 
                 string currCompletedCategory = string.Empty;
                 Controls.ProjectSection projectSection = null;
@@ -291,7 +293,7 @@ namespace TaskFooey.Pages
                 CurrTasks = new List<Controls.TaskItem>();
                 PopulateFormattedDisplayByCategory(userID, db);
                 PopulateWaitingOnYou(userID, db);
-                PopulateCategories(userID, db);
+                PopulateTasks();
                 PopulateOutbox(userID, db);
 
                 int completedCount = db.Tasks.Where(o => o.IsComplete == true && o.userID == userID).Count();
@@ -397,6 +399,7 @@ namespace TaskFooey.Pages
 
         private void ParseAndSaveProjectWiki()
         {
+            int userID = MainWindow.LoggedInUser.Id;
             using (var db = new TaskFuEntities())
             {
                 TxtProjectsAndTasks.SelectAll();
@@ -436,10 +439,9 @@ namespace TaskFooey.Pages
                     foreach (string item in lstCategory)
                     {
                         string currTask = item.Trim();
-                        // Matches on description alone across every user and project, so a line
-                        // whose text already exists anywhere reuses that task rather than adding a
-                        // new one.
-                        Task newTask = db.Tasks.FirstOrDefault(o => o.Description == currTask);
+                        // Matches this user's open task of the project with that description, so a
+                        // line reuses it, moved to the line's category, rather than adding a new one.
+                        Task newTask = db.Tasks.FirstOrDefault(o => o.Description == currTask && o.ProjectID == dbProject.Id && o.userID == userID && o.IsComplete == false);
                         if (newTask == null)
                         {
                             newTask = new Task()
@@ -454,6 +456,7 @@ namespace TaskFooey.Pages
                             };
                             db.Tasks.Add(newTask);
                         }
+                        else newTask.CategoryID = category.Id;
                         allProjectTasks.Add(newTask);
                     }
                     // Saving inside the loop gives new tasks their keys before the next category
@@ -461,9 +464,9 @@ namespace TaskFooey.Pages
                     db.SaveChanges();
                 }
 
-                // Filters by project only, not by user, so open tasks of the project owned by
-                // others are also completed when absent from the text.
-                List<Task> tasks = db.Tasks.Where(o => o.ProjectID == dbProject.Id && o.IsComplete == false).ToList();
+                // Filters by project and user, as the text was written, so only this user's
+                // open tasks absent from the text are completed.
+                List<Task> tasks = db.Tasks.Where(o => o.ProjectID == dbProject.Id && o.userID == userID && o.IsComplete == false).ToList();
                 // Any open task of the project that no longer appears in the text is marked
                 // complete, so deleting a line in the editor completes that task; Except compares
                 // entity references, which works because all tasks come from the same context.
@@ -853,17 +856,18 @@ namespace TaskFooey.Pages
         {
             stkTasks.Children.Clear();
             CurrTasks = new List<Controls.TaskItem>();
+            int userID = MainWindow.LoggedInUser.Id;
 
             using (var db = new TaskFuEntities())
             {
                 List<Project> projects = db.Projects
-                    .Where(o => o.Tasks.FirstOrDefault(x => x.IsComplete == true) != null).ToList();
+                    .Where(o => o.Tasks.FirstOrDefault(x => x.IsComplete == true && x.userID == userID) != null).ToList();
 
                 foreach (Project project in projects)
                 {
                     Controls.ProjectSection projectSection = new Controls.ProjectSection(project.Name);
                     AddProjectSection(projectSection);
-                    foreach (Task item in project.Tasks.Where(o => o.IsComplete == true).ToList())
+                    foreach (Task item in project.Tasks.Where(o => o.IsComplete == true && o.userID == userID).ToList())
                     {
                         Controls.TaskItem taskItem = new Controls.TaskItem();
                         taskItem.TaskID = item.Id;
@@ -873,9 +877,8 @@ namespace TaskFooey.Pages
                     }
                     
                 }
-                // This count is not filtered by user, unlike the per-user completed count shown on
-                // the button.
-                int totalCount = db.Tasks.Where(o => o.IsComplete == true).Count();
+                // This count is of this user's completed tasks, as on the button.
+                int totalCount = db.Tasks.Where(o => o.IsComplete == true && o.userID == userID).Count();
                 lblCategory.Content = string.Format("{0} Tasks ({1})", "Completed", totalCount);
             }
         }
@@ -917,6 +920,7 @@ namespace TaskFooey.Pages
         private void btnWaiting_Click(object sender, RoutedEventArgs e)
         {
             stkTasks.Children.Clear();
+            CurrTasks = new List<Controls.TaskItem>();
 
             using (var db = new TaskFuEntities())
             {
@@ -936,6 +940,7 @@ namespace TaskFooey.Pages
 
                         Controls.TaskItem item = new Controls.TaskItem();
                         item.TaskID = task.Id;
+                        item.txtTask.Text = task.Description;
                         projectSection.AddTask(item);
                         CurrTasks.Add(item);
                     }
@@ -966,9 +971,10 @@ namespace TaskFooey.Pages
             using (var db = new TaskFuEntities())
             {
                 DateTime currTime = DateTime.Now;
-                // Any open task never alerted or last alerted before now qualifies, across all
-                // users; which one comes first is left to the database since there is no ordering.
-                Task nextReminder = db.Tasks.FirstOrDefault(o => o.IsComplete == false && (o.LastAlerted == null || o.LastAlerted < currTime));
+                // Any open task of this user never alerted or last alerted before now qualifies;
+                // which one comes first is left to the database since there is no ordering.
+                int userID = MainWindow.LoggedInUser.Id;
+                Task nextReminder = db.Tasks.FirstOrDefault(o => o.IsComplete == false && o.userID == userID && (o.LastAlerted == null || o.LastAlerted < currTime));
                 if (nextReminder == null) return;
 
                 var reminder = new ReminderPage(nextReminder.Id);
