@@ -109,7 +109,7 @@ namespace TaskFooey
 
             // The Icon property sets the icon that will appear
             // in the systray for this application.
-            notifyIcon1.Icon = new System.Drawing.Icon("Images\\tag.ico");
+            notifyIcon1.Icon = new System.Drawing.Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images\\tag.ico"));
 
             // The ContextMenu property sets the menu that will
             // appear when the systray icon is right clicked.

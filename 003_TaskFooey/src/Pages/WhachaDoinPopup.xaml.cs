@@ -49,9 +49,8 @@ namespace TaskFooey.Pages
             }
 
             TimeSpan ts = DateTime.Now.Subtract(WhachaDoinPopup.StartTaskTime);
-            // TotalMinutes is fractional, so this can show values like 14.9833333333333 rather
-            // than a whole number.
-            this.lblMinutes.Content = ts.TotalMinutes.ToString();
+            // Whole minutes, as the label's "minutes" unit reads.
+            this.lblMinutes.Content = ((int)ts.TotalMinutes).ToString();
             this.lblMinuteUnits.Content = "minutes";
             PopulateLists();
         }
