@@ -11,15 +11,19 @@ namespace AllaVel
         public string Password { get; set; }
         public string DisplayName { get; set; }
 
+        // HashPassword and CheckPassword must derive with the same settings.
+        private const int HashIterations = 100000;
+        private const int HashBytes = 32;
+
         /// <summary>
         /// The form a password is stored in: a random salt and the password's PBKDF2 (SHA-256)
         /// hash under it, both in base64 and joined by ':'.
         /// </summary>
         public static string HashPassword(string password)
         {
-            using (var pbkdf2 = new Rfc2898DeriveBytes(password, 16, 100000, HashAlgorithmName.SHA256))
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, 16, HashIterations, HashAlgorithmName.SHA256))
             {
-                return Convert.ToBase64String(pbkdf2.Salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+                return Convert.ToBase64String(pbkdf2.Salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(HashBytes));
             }
         }
 
@@ -32,9 +36,9 @@ namespace AllaVel
             if (parts.Length != 2) return false;
             byte[] stored = Convert.FromBase64String(parts[1]);
             byte[] hash;
-            using (var pbkdf2 = new Rfc2898DeriveBytes(password, Convert.FromBase64String(parts[0]), 100000, HashAlgorithmName.SHA256))
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, Convert.FromBase64String(parts[0]), HashIterations, HashAlgorithmName.SHA256))
             {
-                hash = pbkdf2.GetBytes(32);
+                hash = pbkdf2.GetBytes(HashBytes);
             }
             int difference = hash.Length ^ stored.Length;
             for (int i = 0; i < hash.Length && i < stored.Length; i++) difference |= hash[i] ^ stored[i];
