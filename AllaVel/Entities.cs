@@ -53,7 +53,7 @@ namespace AllaVel
     {
         public int Id { get; set; }
         public string MetaKey { get; set; }
-        public string MetaVAlue { get; set; }
+        public string MetaValue { get; set; }
     }
 
     public class Tutorial

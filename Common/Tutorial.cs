@@ -25,7 +25,7 @@ namespace Common
               var meta =  db.Metas.FirstOrDefault(o => o.MetaKey == Constants.TUTORIAL_STATUS);
                 // Returning here leaves tWindow null. Clearing isTutorialMode makes later
                 // UpdateTutorial calls return before they touch it.
-                if(meta != null && meta.MetaVAlue == Constants.TRUE)
+                if(meta != null && meta.MetaValue == Constants.TRUE)
                 {
                     isTutorialMode = false;
                     return;
@@ -176,7 +176,7 @@ namespace Common
                 Text = lastText,
                 ActionText = lastText
             });
-            var meta = new AllaVel.Meta() { MetaKey = Constants.TUTORIAL_STATUS, MetaVAlue = Constants.FALSE };
+            var meta = new AllaVel.Meta() { MetaKey = Constants.TUTORIAL_STATUS, MetaValue = Constants.FALSE };
             db.Metas.Add(meta);
             foreach (var tutorial in TutorialTexts)
             {
@@ -218,7 +218,7 @@ namespace Common
                     tWindow.Close();
                     isTutorialMode = false;
                     var metaRow = db.Metas.FirstOrDefault(o => o.MetaKey == Constants.TUTORIAL_STATUS);
-                    metaRow.MetaVAlue = Constants.TRUE;
+                    metaRow.MetaValue = Constants.TRUE;
                     db.SaveChanges();
                     return;
                 }
@@ -245,14 +245,14 @@ namespace Common
             isTutorialMode = false;
         }
 
-        public static void SHowTutorial(bool doShow)
+        public static void ShowTutorial(bool doShow)
         {
             using (TaskFuEntities db = new TaskFuEntities())
             {
                 var metaRow = db.Metas.FirstOrDefault(o => o.MetaKey == Constants.TUTORIAL_STATUS);
                 // Lowercased to match Constants.TRUE and FALSE. The value "true" suppresses the
                 // tutorial at the next start, so it is stored when doShow is false.
-                metaRow.MetaVAlue = (!doShow).ToString().ToLower();
+                metaRow.MetaValue = (!doShow).ToString().ToLower();
                 db.SaveChanges();
             }
         }

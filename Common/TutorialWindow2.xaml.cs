@@ -41,7 +41,7 @@ namespace Common
         /// </summary>
         private void chkShowTutorial_Checked(object sender, RoutedEventArgs e)
         {
-            Tutorial.SHowTutorial(!(bool)chkShowTutorial.IsChecked);
+            Tutorial.ShowTutorial(!(bool)chkShowTutorial.IsChecked);
         }
 
         private bool isEmptyRequirement = false;

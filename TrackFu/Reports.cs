@@ -71,7 +71,7 @@ namespace TrackFu
                 {
                     case All:
                     case Chron: DisplayByChron( taskTimes, pkStartDate.SelectedDate.Value, endDay); break;
-                    case Daily: DIsplayByDay(taskTimes, pkStartDate.SelectedDate.Value, endDay); break;
+                    case Daily: DisplayByDay(taskTimes, pkStartDate.SelectedDate.Value, endDay); break;
                     case Weekly: DisplayByWeekly(taskTimes, pkStartDate.SelectedDate.Value, endDay); break;
                     case TODAY: DisplayByToday(taskTimes);
                         break;
@@ -92,11 +92,11 @@ namespace TrackFu
         /// Lists each entry as its own grid row, ordered by start time. The pie sums minutes per
         /// task description, keeping the times and project of the first entry seen for that task.
         /// </summary>
-        private void DisplayByChron(List<TaskTime> taskTimes, DateTime firstDay, DateTime endDAy)
+        private void DisplayByChron(List<TaskTime> taskTimes, DateTime firstDay, DateTime endDay)
         {
             // Rows whose task description equals Constants.NotRecorded are left out of the grid,
             // the chart and the total.
-            var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDAy && o.Task.Description != Constants.NotRecorded).ToList();
+            var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDay && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> byTask = new List<ReportTask>();
             List<ReportTask> byAverage = new List<ReportTask>();
 
@@ -150,9 +150,9 @@ namespace TrackFu
         /// Sums minutes per task description; grid and pie share one list, so each row shows the
         /// first entry's start and end times with the summed minutes.
         /// </summary>
-        private void DIsplayByDay(List<TaskTime> taskTimes, DateTime firstDay, DateTime endDAy)
+        private void DisplayByDay(List<TaskTime> taskTimes, DateTime firstDay, DateTime endDay)
         {
-            var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDAy && o.Task.Description != Constants.NotRecorded).ToList();
+            var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDay && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> reportTasks = new List<ReportTask>();
             double averageMinutes = 0;
             foreach (var task in targetTasks)
@@ -195,9 +195,9 @@ namespace TrackFu
         /// <summary>
         /// Sums minutes per project name, and the pie labels each slice by its project.
         /// </summary>
-        private void DisplayByWeekly(List<TaskTime> taskTimes, DateTime firstDay, DateTime endDAy)
+        private void DisplayByWeekly(List<TaskTime> taskTimes, DateTime firstDay, DateTime endDay)
         {
-            var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDAy && o.Task.Description != Constants.NotRecorded).ToList();
+            var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDay && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> byGroup = new List<ReportTask>();
 
             double averageMinutes = 0;
@@ -329,7 +329,7 @@ namespace TrackFu
                 string project = cboProject.Text;
                 string task = cboTask.Text;
                 DateTime startTime = dpStart.Value.Value;
-                DateTime endTIme = dpEnd.Value.Value;
+                DateTime endTime = dpEnd.Value.Value;
                 
                 // The query is deferred: it runs only when the foreach below enumerates it, after
                 // the early return for an unchanged row, so no rows are fetched when nothing
@@ -342,7 +342,7 @@ namespace TrackFu
 
                 // When all four edited values equal the selected row, nothing is written and the
                 // report is not refreshed.
-                if (project == selectedTask.ProjectName && task == selectedTask.TaskDescription && startTime == selectedTask.StartTime && endTIme == selectedTask.EndTime)
+                if (project == selectedTask.ProjectName && task == selectedTask.TaskDescription && startTime == selectedTask.StartTime && endTime == selectedTask.EndTime)
                     return;
 
                 var dbproject = ctx.Projects.FirstOrDefault(o => o.Name == project);  
@@ -354,7 +354,7 @@ namespace TrackFu
                 }
 
                 var updatedStart = startTime;
-                var updatedEnd = endTIme;
+                var updatedEnd = endTime;
 
                 foreach (var rec in records)
                 {
@@ -393,7 +393,7 @@ namespace TrackFu
                 string project = cboProject.Text;
                 string task = cboTask.Text;
                 DateTime startTime = dpStart.Value.Value;
-                DateTime endTIme = dpEnd.Value.Value;
+                DateTime endTime = dpEnd.Value.Value;
                 int userId = MainWindow.LoggedInUser.Id;
               
 
@@ -438,7 +438,7 @@ namespace TrackFu
                 // created.
                 var taskTime = new TaskTime()
                 {
-                    EndTime = endTIme,
+                    EndTime = endTime,
                     StartTime = startTime,
                     TaskID = dbTask.Id
                 };

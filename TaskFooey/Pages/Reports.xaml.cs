@@ -76,7 +76,7 @@ namespace TaskFooey.Pages
                         DisplayByDay(taskTimes, pkStartDate.SelectedDate.Value, pkEndDate.SelectedDate.Value);
                         break;
                     case Weekly:
-                        DIsplayByWeek(taskTimes);
+                        DisplayByWeek(taskTimes);
                         break;
                     case All:
                         DisplayByAll(taskTimes);
@@ -177,7 +177,7 @@ namespace TaskFooey.Pages
         /// Builds a day, then project, then task tree from the entries first, and only then adds
         /// the labels to the panel.
         /// </summary>
-        void DisplayByDay(List<AllaVel.TaskTime> taskTimes, DateTime firstDay, DateTime endDAy)
+        void DisplayByDay(List<AllaVel.TaskTime> taskTimes, DateTime firstDay, DateTime endDay)
         {
             //build cnontainer data structure
             List<ReportDay> Days = new List<ReportDay>();
@@ -186,7 +186,7 @@ namespace TaskFooey.Pages
             DateTime nextDay = currDay.AddDays(1);
             // Runs inclusive of the end date. nextDay is recomputed after currDay advances, so
             // each pass covers exactly one 24-hour span.
-            for (;currDay <= endDAy;currDay = nextDay, nextDay = currDay.AddDays(1))
+            for (;currDay <= endDay;currDay = nextDay, nextDay = currDay.AddDays(1))
             {
                 // An entry counts for a day only if it starts and ends between this midnight and
                 // the next. An entry from 23:30 to 00:15 fits neither day and is not shown.
@@ -280,7 +280,7 @@ namespace TaskFooey.Pages
 
 
         }
-        void DIsplayByWeek(List<AllaVel.TaskTime> taskTimes)
+        void DisplayByWeek(List<AllaVel.TaskTime> taskTimes)
         {
 
         }

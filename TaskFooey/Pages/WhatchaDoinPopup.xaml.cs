@@ -7,9 +7,9 @@ using System.Windows.Controls;
 namespace TaskFooey.Pages
 {
     /// <summary>
-    /// Interaction logic for WhachaDoinPopup.xaml
+    /// Interaction logic for WhatchaDoinPopup.xaml
     /// </summary>
-    public partial class WhachaDoinPopup : Window
+    public partial class WhatchaDoinPopup : Window
     {
         /// <summary>
         /// Id of the task chosen at the last submit, kept across popups so the next one preselects
@@ -22,12 +22,12 @@ namespace TaskFooey.Pages
         /// interval is in milliseconds and is used only when no start time exists and the TaskTimes
         /// table is empty.
         /// </summary>
-        public WhachaDoinPopup(int interval)
+        public WhatchaDoinPopup(int interval)
         {
             InitializeComponent();
             // DateTime.MinValue marks "no open period"; each submit or don't-record resets it so
             // the next popup recomputes the start.
-            if (WhachaDoinPopup.StartTaskTime == DateTime.MinValue)
+            if (WhatchaDoinPopup.StartTaskTime == DateTime.MinValue)
             {
                 using (TaskFuEntities entities = new TaskFuEntities())
                 {
@@ -48,7 +48,7 @@ namespace TaskFooey.Pages
                 
             }
 
-            TimeSpan ts = DateTime.Now.Subtract(WhachaDoinPopup.StartTaskTime);
+            TimeSpan ts = DateTime.Now.Subtract(WhatchaDoinPopup.StartTaskTime);
             // Whole minutes, as the label's "minutes" unit reads.
             this.lblMinutes.Content = ((int)ts.TotalMinutes).ToString();
             this.lblMinuteUnits.Content = "minutes";
@@ -188,7 +188,7 @@ namespace TaskFooey.Pages
                     {
                         var newTaskTime = new TaskTime();
                         newTaskTime.TaskID = taskID;
-                        newTaskTime.StartTime = WhachaDoinPopup.StartTaskTime;
+                        newTaskTime.StartTime = WhatchaDoinPopup.StartTaskTime;
                         newTaskTime.EndTime = DateTime.Now;
                         entities.TaskTimes.Add(newTaskTime);
                     }
@@ -197,13 +197,13 @@ namespace TaskFooey.Pages
                 {
                     var newTaskTime = new TaskTime();
                     newTaskTime.TaskID = taskID;
-                    newTaskTime.StartTime = WhachaDoinPopup.StartTaskTime;
+                    newTaskTime.StartTime = WhatchaDoinPopup.StartTaskTime;
                     newTaskTime.EndTime = DateTime.Now;
                     entities.TaskTimes.Add(newTaskTime);
                 }
                 entities.SaveChanges();
                 // Clears the start so the next popup begins from the end of the entry just saved.
-                WhachaDoinPopup.StartTaskTime = DateTime.MinValue;
+                WhatchaDoinPopup.StartTaskTime = DateTime.MinValue;
             }
             this.Close();
         }
@@ -250,7 +250,7 @@ namespace TaskFooey.Pages
                     {
                         var newTaskTime = new TaskTime();
                         newTaskTime.TaskID = task.Id;
-                        newTaskTime.StartTime = WhachaDoinPopup.StartTaskTime;
+                        newTaskTime.StartTime = WhatchaDoinPopup.StartTaskTime;
                         newTaskTime.EndTime = DateTime.Now;
                         entities.TaskTimes.Add(newTaskTime);
                     }
@@ -259,12 +259,12 @@ namespace TaskFooey.Pages
                 {
                     var newTaskTime = new TaskTime();
                     newTaskTime.TaskID = task.Id;
-                    newTaskTime.StartTime = WhachaDoinPopup.StartTaskTime;
+                    newTaskTime.StartTime = WhatchaDoinPopup.StartTaskTime;
                     newTaskTime.EndTime = DateTime.Now;
                     entities.TaskTimes.Add(newTaskTime);
                 }
                 entities.SaveChanges();
-                WhachaDoinPopup.StartTaskTime = DateTime.MinValue;
+                WhatchaDoinPopup.StartTaskTime = DateTime.MinValue;
             }
             this.Close();
         }
