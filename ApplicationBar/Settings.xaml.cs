@@ -348,23 +348,23 @@ namespace ApplicationBar {
 
 			SqlConnection testConn = null;
 			SqlCommand cmd = null;
-			string cmd1;
-			string cmd2;
+			string singleUserText;
+			string dropText;
 			try {
 				testConn = new SqlConnection(connstr);
 				testConn.Open();
 				testConn.ChangeDatabase("master");
 				// SINGLE_USER with ROLLBACK IMMEDIATE drops other sessions so the DROP that
 				// follows is not blocked by open connections.
-				cmd1 = @"ALTER DATABASE scriptfooey
+				singleUserText = @"ALTER DATABASE scriptfooey
                     SET SINGLE_USER
                     WITH ROLLBACK IMMEDIATE";
-				cmd2 = @"DROP DATABASE scriptfooey";
+				dropText = @"DROP DATABASE scriptfooey";
 
-				cmd = new SqlCommand(cmd1, testConn);
+				cmd = new SqlCommand(singleUserText, testConn);
 				cmd.ExecuteNonQuery();
 				
-				cmd = new SqlCommand(cmd2, testConn);
+				cmd = new SqlCommand(dropText, testConn);
 				cmd.ExecuteNonQuery();
 				MessageBox.Show("Successfully deleted database.");
 			} catch (Exception err) {

@@ -30,7 +30,6 @@ namespace Common
                     isTutorialMode = false;
                     return;
                 }
-              var foo =  db.Tutorials;
                 // An empty table means first run, and seeding fills TutorialTexts directly.
                 // Otherwise only uncompleted steps are loaded, so progress resumes.
                 if(db.Tutorials.Count() <= 0)
@@ -40,7 +39,7 @@ namespace Common
                 }
                 else
                 {
-                    TutorialTexts = foo.Where(o => o.IsCompleted == false || o.IsCompleted == null).ToList();
+                    TutorialTexts = db.Tutorials.Where(o => o.IsCompleted == false || o.IsCompleted == null).ToList();
                 }
             }
             tWindow = new TutorialWindow2();

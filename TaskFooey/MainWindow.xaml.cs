@@ -51,8 +51,8 @@ namespace TaskFooey
             if (ConfigurationManager.ConnectionStrings["ScriptFooeyEntities"] != null)
             {
                 string connectionString = ConfigurationManager.ConnectionStrings["ScriptFooeyEntities"].ToString();
-                TaskFuEntities task = new TaskFuEntities();
-                connectionString = task.Database.Connection.ConnectionString;
+                TaskFuEntities db = new TaskFuEntities();
+                connectionString = db.Database.Connection.ConnectionString;
                 SqlConnection conn = new SqlConnection(connectionString);
                 try
                 {
@@ -62,7 +62,7 @@ namespace TaskFooey
                 catch { }
                 finally
                 {
-                    task.Dispose();
+                    db.Dispose();
                     conn.Dispose();
                 }
             }

@@ -37,13 +37,13 @@ namespace TrackFu
             InitializeComponent();
             using (var dc = new TaskFuEntities())
             {
-                var User = dc.Users.FirstOrDefault(o => o.UserName == username);
-                if (User == null || !User.CheckPassword(password))
+                var user = dc.Users.FirstOrDefault(o => o.UserName == username);
+                if (user == null || !user.CheckPassword(password))
                 {
                     MessageBox.Show("Could not find user....");
                     return;
                 }
-                LoggedInUser = User;
+                LoggedInUser = user;
             }
         }
         protected override void OnStateChanged(EventArgs e)

@@ -98,9 +98,9 @@ namespace TrackFu
             // the chart and the total.
             var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDay && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> byTask = new List<ReportTask>();
-            List<ReportTask> byAverage = new List<ReportTask>();
+            List<ReportTask> byDescription = new List<ReportTask>();
 
-            double AverageMinutes = 0;
+            double totalMinutes = 0;
             foreach (var task in targetTasks)
             {
                 var thisTask = new ReportTask()
@@ -114,10 +114,10 @@ namespace TrackFu
                 byTask.Add(thisTask);
                 // Grouping is by description alone, so tasks with the same description in
                 // different projects merge into one slice.
-                var averageTask = byAverage.FirstOrDefault(o => o.TaskDescription == task.Task.Description);
-                if (averageTask == null)
+                var groupTask = byDescription.FirstOrDefault(o => o.TaskDescription == task.Task.Description);
+                if (groupTask == null)
                 {
-                    averageTask = new ReportTask()
+                    groupTask = new ReportTask()
                     {
                         TaskDescription = thisTask.TaskDescription,
                         TotalMinutes = thisTask.TotalMinutes,
@@ -125,22 +125,22 @@ namespace TrackFu
                         StartTime = thisTask.StartTime,
                         ProjectName = thisTask.ProjectName
                     };
-                    byAverage.Add(averageTask);
+                    byDescription.Add(groupTask);
                 }
                 else
                 {
-                    averageTask.TotalMinutes += thisTask.TotalMinutes;
+                    groupTask.TotalMinutes += thisTask.TotalMinutes;
                 }
-                AverageMinutes += thisTask.TotalMinutes;
+                totalMinutes += thisTask.TotalMinutes;
             }
 
-            chtPie.ItemsSource = byAverage;
+            chtPie.ItemsSource = byDescription;
             chtPie.DependentValuePath = "TotalMinutes";
             chtPie.IndependentValuePath = "TaskDescription";
             grdTasks.ItemsSource = byTask;
             // The minute total overflows into days and hours: 1500 minutes shows as 1 day, 1 hour,
             // 0 minutes.
-            TimeSpan ts = TimeSpan.FromMinutes(AverageMinutes);
+            TimeSpan ts = TimeSpan.FromMinutes(totalMinutes);
             string lblContent = "{0} days :  {1} hours :  {2} minutes :  {3} seconds";
             lblContent = string.Format(lblContent, ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
             lblTotalHours.Content = lblContent;
@@ -154,7 +154,7 @@ namespace TrackFu
         {
             var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDay && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> reportTasks = new List<ReportTask>();
-            double averageMinutes = 0;
+            double totalMinutes = 0;
             foreach (var task in targetTasks)
             {
                 var thisTask = new ReportTask()
@@ -169,7 +169,7 @@ namespace TrackFu
                 var existing = reportTasks.FirstOrDefault(o => o.TaskDescription == task.Task.Description);
                 if (existing == null)
                 {
-                    var averageTask = new ReportTask()
+                    var groupTask = new ReportTask()
                     {
                         TaskDescription = thisTask.TaskDescription,
                         TotalMinutes = thisTask.TotalMinutes,
@@ -177,17 +177,17 @@ namespace TrackFu
                         StartTime = thisTask.StartTime,
                         ProjectName = thisTask.ProjectName
                     };
-                    reportTasks.Add(averageTask);
+                    reportTasks.Add(groupTask);
                 }
                 else { existing.TotalMinutes += thisTask.TotalMinutes; }
 
-                averageMinutes += thisTask.TotalMinutes;
+                totalMinutes += thisTask.TotalMinutes;
             }
             chtPie.ItemsSource = reportTasks;
             chtPie.DependentValuePath = "TotalMinutes";
             chtPie.IndependentValuePath = "TaskDescription";
             grdTasks.ItemsSource = reportTasks;
-            TimeSpan ts = TimeSpan.FromMinutes(averageMinutes);
+            TimeSpan ts = TimeSpan.FromMinutes(totalMinutes);
             string lblContent = "{0} days :  {1} hours :  {2} minutes :  {3} seconds";
             lblContent = string.Format(lblContent, ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
             lblTotalHours.Content = lblContent;
@@ -200,7 +200,7 @@ namespace TrackFu
             var targetTasks = taskTimes.Where(o => o.StartTime >= firstDay && o.EndTime <= endDay && o.Task.Description != Constants.NotRecorded).ToList();
             List<ReportTask> byGroup = new List<ReportTask>();
 
-            double averageMinutes = 0;
+            double totalMinutes = 0;
             foreach (var task in targetTasks)
             {
                 
@@ -215,7 +215,7 @@ namespace TrackFu
                 var existing = byGroup.FirstOrDefault(o => o.ProjectName == nTask.ProjectName);
                 if (existing == null)
                 {
-                    var averageTask = new ReportTask()
+                    var groupTask = new ReportTask()
                     {
                         TaskDescription = nTask.TaskDescription,
                         TotalMinutes = nTask.TotalMinutes,
@@ -223,11 +223,11 @@ namespace TrackFu
                         StartTime = nTask.StartTime,
                         ProjectName = nTask.ProjectName
                     };
-                    byGroup.Add(averageTask);
+                    byGroup.Add(groupTask);
                 }
                 else { existing.TotalMinutes += nTask.TotalMinutes; }
 
-                averageMinutes += nTask.TotalMinutes;
+                totalMinutes += nTask.TotalMinutes;
             }
 
             
@@ -235,7 +235,7 @@ namespace TrackFu
             chtPie.DependentValuePath = "TotalMinutes";
             chtPie.IndependentValuePath = "ProjectName";
             grdTasks.ItemsSource = byGroup;
-            TimeSpan ts = TimeSpan.FromMinutes(averageMinutes);
+            TimeSpan ts = TimeSpan.FromMinutes(totalMinutes);
             string lblContent = "{0} days :  {1} hours :  {2} minutes :  {3} seconds";
             lblContent = string.Format(lblContent, ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
             lblTotalHours.Content = lblContent;

@@ -30,8 +30,8 @@ namespace TrackFu
                     if (dc.TaskTimes.Any())
                     {
                         var lastTaskTime = dc.TaskTimes.Max(o => o.EndTime);
-                        var Task = dc.TaskTimes.FirstOrDefault(o => o.EndTime == lastTaskTime);
-                        StartTaskTime = Task.EndTime.Value;
+                        var lastTask = dc.TaskTimes.FirstOrDefault(o => o.EndTime == lastTaskTime);
+                        StartTaskTime = lastTask.EndTime.Value;
                     }
                     else
                     {
@@ -175,24 +175,24 @@ namespace TrackFu
                     }
                     else
                     {
-                        var TaskTime = new TaskTime
+                        var taskTime = new TaskTime
                         {
                             TaskID = taskID,
                             StartTime = StartTaskTime,
                             EndTime = EndTaskTime
                         };
-                        dc.TaskTimes.Add(TaskTime);
+                        dc.TaskTimes.Add(taskTime);
                     }
                 }
                 else
                 {
-                    var TaskTime = new TaskTime
+                    var taskTime = new TaskTime
                     {
                         TaskID = taskID,
                         StartTime = StartTaskTime,
                         EndTime = EndTaskTime
                     };
-                    dc.TaskTimes.Add(TaskTime);
+                    dc.TaskTimes.Add(taskTime);
                 }
                 dc.SaveChanges();
 
@@ -242,24 +242,24 @@ namespace TrackFu
                     }
                     else
                     {
-                        var TaskTime = new TaskTime
+                        var taskTime = new TaskTime
                         {
                             TaskID = task.Id,
                             StartTime = StartTaskTime,
                             EndTime = EndTaskTime
                         };
-                        dc.TaskTimes.Add(TaskTime);
+                        dc.TaskTimes.Add(taskTime);
                     }
                 }
                 else
                 {
-                    var TaskTime = new TaskTime
+                    var taskTime = new TaskTime
                     {
                         TaskID = task.Id,
                         StartTime = StartTaskTime,
                         EndTime = EndTaskTime
                     };
-                    dc.TaskTimes.Add(TaskTime);
+                    dc.TaskTimes.Add(taskTime);
                 }
                 dc.SaveChanges();
 

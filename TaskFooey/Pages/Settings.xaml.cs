@@ -432,8 +432,8 @@ namespace TaskFooey.Pages
             conn2 += security;
             SqlConnection myConnection = null;
             SqlCommand myCommand = null;
+            string singleUserText;
             string dropText;
-            string detachText;
             try
             {
                 myConnection = new SqlConnection(conn2);
@@ -443,14 +443,14 @@ namespace TaskFooey.Pages
                 myConnection.ChangeDatabase("master");
                 // SINGLE_USER WITH ROLLBACK IMMEDIATE rolls back and disconnects other sessions
                 // first. Without it, DROP DATABASE fails while the database is in use.
-                dropText = @"ALTER DATABASE scriptfooey
+                singleUserText = @"ALTER DATABASE scriptfooey
                     SET SINGLE_USER
                     WITH ROLLBACK IMMEDIATE";
-                detachText = @"DROP DATABASE scriptfooey";
-                myCommand = new SqlCommand(dropText,myConnection);
+                dropText = @"DROP DATABASE scriptfooey";
+                myCommand = new SqlCommand(singleUserText,myConnection);
                 myCommand.ExecuteNonQuery();
 
-                myCommand = new SqlCommand(detachText, myConnection);
+                myCommand = new SqlCommand(dropText, myConnection);
                 myCommand.ExecuteNonQuery();
                 MessageBox.Show("Successfully deleted database.");
             }
