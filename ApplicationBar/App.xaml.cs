@@ -15,12 +15,7 @@ namespace ApplicationBar
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         public void InitializeComponent()
         {
-
-            #line 4 "..\..\App.xaml"
             this.StartupUri = new System.Uri("MainWindow.xaml", System.UriKind.Relative);
-
-            #line default
-            #line hidden
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace ApplicationBar {
 		/// the stored user and password are kept, but integrated security takes over.
 		/// </summary>
 		private void SaveConfigConnection( string connName, string server,string database, string user, string password, bool isSSPI) {
-			database = "ScriptFooey";
+			database = Constants.DATABASE_NAME;
 
 			try {
 				var config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = txtConfigPath.Text }, ConfigurationUserLevel.None);
@@ -353,7 +353,7 @@ namespace ApplicationBar {
 			try {
 				testConn = new SqlConnection(connstr);
 				testConn.Open();
-				testConn.ChangeDatabase("master");
+				testConn.ChangeDatabase(Constants.DATABASE_MASTER);
 				// SINGLE_USER with ROLLBACK IMMEDIATE drops other sessions so the DROP that
 				// follows is not blocked by open connections.
 				singleUserText = @"ALTER DATABASE scriptfooey

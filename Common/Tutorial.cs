@@ -54,111 +54,82 @@ namespace Common
         /// </summary>
         private static void AddTutorialToDatabase(TaskFuEntities db)
         {
-            string text1 =
-                "Welcome to Task.Track! This app is specifically designed to make it easy to track what you need to track, when you need to track it.";
-            string text2 =
-                "Lets start by entering edit mode. Double click on the main window area to begin.";
-            string text3 =
-                "Good! Add a new project and a task like this:\r\n===MyProject \r\n==My Task Is The Best \r\nDouble click the window when finished";
-            string text4 =
-                "Great! Note that you can add categories if you like such as \r\n====Category \r\nYou have the hang of it now!";
-            string text5 =
-                "This is the reminder window. When you create a task, a reminder is automatically created. You can choose a reminder interval or mark the task as done. For now, select to remind in fifteen minutes.";
-            string text6 =
-                "Good Job. Your task now appears in the list. Expand your new project to view your Task. Click on your new task to highlight it.";
-            string text7 =
-                "Good. Now down at the bottom of the form, in the 'Task Actions' section, click on the Mark Tasks As: 'Complete' button.";
-            string text8 =
-                "Great! You completed your first task! You can still view completed tasks in the Completed task category.";
-            string text9 =
-                "Lets bring up time tracking. Click on the Click for all Apps Gear button at the top right.";
-            string text10 =
-                "Perfect. Now click the button for time.track";
-            string text11 =
-                "Excellent. Here, you can manage all of your time tracking. Click the Popup now button";
-            string text12 =
-                "Select the task and project you created earlier, and press the Submit button";
-            string text13 =
-                "Close any open windows. Notice that Task.Track minimizes to your system tooltray. Find it and left click to redisplay now.";
-            string text14 =
-                "Good Job. You have completed the tutorial and earned the TUTORIAL MASTER achievement!";
-
             string lastText = "exit";
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text1,
+                Text = "Welcome to Task.Track! This app is specifically designed to make it easy to track what you need to track, when you need to track it.",
                 ActionText = String.Empty
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text2,
+                Text = "Lets start by entering edit mode. Double click on the main window area to begin.",
                 ActionText = "Edit Mode In"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text3,
+                Text = "Good! Add a new project and a task like this:\r\n===MyProject \r\n==My Task Is The Best \r\nDouble click the window when finished",
                 ActionText = "Task Added"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text4,
+                Text = "Great! Note that you can add categories if you like such as \r\n====Category \r\nYou have the hang of it now!",
                 ActionText = "Reminder Popup"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text5,
+                Text = "This is the reminder window. When you create a task, a reminder is automatically created. You can choose a reminder interval or mark the task as done. For now, select to remind in fifteen minutes.",
                 ActionText = "Reminder Click"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text6,
+                Text = "Good Job. Your task now appears in the list. Expand your new project to view your Task. Click on your new task to highlight it.",
                 ActionText = "Task Selected"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text7,
+                Text = "Good. Now down at the bottom of the form, in the 'Task Actions' section, click on the Mark Tasks As: 'Complete' button.",
                 ActionText = "Task Completed"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text8,
+                Text = "Great! You completed your first task! You can still view completed tasks in the Completed task category.",
                 ActionText = String.Empty
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text9,
+                Text = "Lets bring up time tracking. Click on the Click for all Apps Gear button at the top right.",
                 ActionText = "Gear Click"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text10,
+                Text = "Perfect. Now click the button for time.track",
                 ActionText = "Time Track Click"
             });
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text11,
+                Text = "Excellent. Here, you can manage all of your time tracking. Click the Popup now button",
                 ActionText = "Popup Now Click"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text12,
+                Text = "Select the task and project you created earlier, and press the Submit button",
                 ActionText = "Time Tracked"
             });
 
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text13,
+                Text = "Close any open windows. Notice that Task.Track minimizes to your system tooltray. Find it and left click to redisplay now.",
                 ActionText = "TaskFu maximized"
             });
 
@@ -166,7 +137,7 @@ namespace Common
             // to reach "exit".
             TutorialTexts.Add(new AllaVel.Tutorial()
             {
-                Text = text14,
+                Text = "Good Job. You have completed the tutorial and earned the TUTORIAL MASTER achievement!",
                 ActionText = "TaskFu maximized"
             });
 

@@ -227,8 +227,7 @@ namespace TaskFooey
                 var user = db.Users.FirstOrDefault(o => o.UserName == username);
                 if (user == null || !user.CheckPassword(password))
                 {
-                    string text = "Username or password invalid.";
-                    System.Windows.MessageBox.Show(text);
+                    System.Windows.MessageBox.Show("Username or password invalid.");
                     return;
                 }
                 LoggedInUser = user;

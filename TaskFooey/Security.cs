@@ -12,7 +12,7 @@ namespace TaskFooey
         }
 
         /// <summary>
-        /// Always returns true in the code shown.
+        /// Always returns true.
         /// </summary>
         public static bool Authenticate()
         {

@@ -204,7 +204,7 @@ namespace TaskFooey.Pages
         {
             // The database argument is always replaced, so every save points Initial Catalog at
             // ScriptFooey.
-            database = "ScriptFooey";
+            database = Constants.DATABASE_NAME;
             try
             {
                 // The following way we do not need to know the database or schema name at design time
@@ -440,7 +440,7 @@ namespace TaskFooey.Pages
                 myConnection.Open();
                 // Switching to master makes sure the database being dropped is not the
                 // connection's current one.
-                myConnection.ChangeDatabase("master");
+                myConnection.ChangeDatabase(Constants.DATABASE_MASTER);
                 // SINGLE_USER WITH ROLLBACK IMMEDIATE rolls back and disconnects other sessions
                 // first. Without it, DROP DATABASE fails while the database is in use.
                 singleUserText = @"ALTER DATABASE scriptfooey
@@ -470,10 +470,7 @@ namespace TaskFooey.Pages
             System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
 
             // Cancelling the dialog leaves the path and the page unchanged.
-            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-            {
-            }
-            else return;
+            if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
 
             string path = dialog.FileName;
             txtConfigPath.Text = path;

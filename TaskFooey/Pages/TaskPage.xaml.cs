@@ -84,7 +84,7 @@ namespace TaskFooey.Pages
             get
             {
                 // True only when more than minClickTime whole seconds have passed since
-                // LastClickTime; nothing shown here ever sets LastClickTime, so the gate compares
+                // LastClickTime; nothing ever sets LastClickTime, so the gate compares
                 // against whatever value it holds.
                 return DateTime.Now.Subtract(LastClickTime) > new TimeSpan(0, 0, minClickTime);
             }
